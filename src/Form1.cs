@@ -808,7 +808,7 @@ namespace emldetach
 						w.Close();
 						attachmentssaved++;
 						
-						if (chkCopyEMLtoSenderFolder.Checked == true) File.Copy(thisEMLfile, txtOutPath.Text + "\\" + TypeFolder + Path.GetFileName(thisEMLfile));
+						if (chkCopyEMLtoSenderFolder.Checked == true) File.Copy(thisEMLfile, txtOutPath.Text + "\\" + TypeFolder + Path.GetFileName(thisEMLfile), true);
 
 						if (this.chkDoStats.Checked) 
 						{
@@ -835,7 +835,8 @@ namespace emldetach
 					try
 					{
 						attachmentsfound++;
-						FileStream fs = new FileStream(GetCertainFileName(txtOutPath.Text, thisName), FileMode.OpenOrCreate);
+						string thisFile = GetCertainFileName(txtOutPath.Text, thisName);
+						FileStream fs = new FileStream(thisFile, FileMode.OpenOrCreate);
 						BinaryWriter w = new BinaryWriter(fs);
 						w.Write(msg.Content.ToArray());
 						w.Close();
@@ -851,7 +852,7 @@ namespace emldetach
 						if ( (thisName.ToLower().EndsWith("eml")) || (thisName.ToLower().EndsWith("rfc822")) || (thisName.ToLower().EndsWith("message")) || (thisName.ToLower().EndsWith("email")) || (Path.GetExtension(thisName.ToLower())=="") || (thisName.ToLower().EndsWith("msg"))
 				) 
 						{
-							DoStoreAttachments(GetCertainFileName(txtOutPath.Text, thisName));
+							DoStoreAttachments(thisFile);
 						}
 
 					}
@@ -1321,7 +1322,8 @@ namespace emldetach
 						}
 					}
 					attachmentsfound++;
-					msg.Save(GetCertainFileName(txtOutPath.Text, thisATTName));
+					string thisATTFile = GetCertainFileName(txtOutPath.Text, thisATTName);
+					msg.Save(thisATTFile);
 					attachmentssaved++;
 					if (chkCopyEMLtoSenderFolder.Checked == true) File.Copy(thisEMLfile, txtOutPath.Text + "\\" + TypeFolder + Path.GetFileName(thisEMLfile), true);
 					if (this.chkDoStats.Checked) 
@@ -1333,7 +1335,7 @@ namespace emldetach
 					if ( (thisATTName.ToLower().EndsWith("eml")) || (thisATTName.ToLower().EndsWith("rfc822")) || (thisATTName.ToLower().EndsWith("message")) 
 						|| (thisATTName.ToLower().EndsWith("email")) || (Path.GetExtension(thisATTName.ToLower())=="") || (thisATTName.ToLower().EndsWith("msg"))) 
 					{
-						DoStoreAttachments(GetCertainFileName(txtOutPath.Text, thisATTName));
+						DoStoreAttachments(thisATTFile);
 					}
 				}
 			}
@@ -1428,12 +1430,26 @@ namespace emldetach
 
 		private void menuItem2_Click(object sender, System.EventArgs e)
 		{
-			System.Diagnostics.Process.Start("http://CalneVo.com/emldetach.html");
+			OpenOnDesktop("http://CalneVo.com/emldetach.html");
 		}
 
 		private void menuItem3_Click(object sender, System.EventArgs e)
 		{
-			System.Diagnostics.Process.Start("https://www.regnow.com/softsell/nph-softsell.cgi?item=12982-16");
+			OpenOnDesktop("https://www.regnow.com/softsell/nph-softsell.cgi?item=12982-16");
+		}
+
+		private void OpenOnDesktop(string target)
+		{
+			// Mono does not pass a file, folder or web page on to the desktop, so on Unix the target
+			// goes to xdg-open, its backslashes turned into the slashes of a Unix path.
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				System.Diagnostics.Process.Start("xdg-open", "\"" + target.Replace("\\", "/") + "\"");
+			}
+			else
+			{
+				System.Diagnostics.Process.Start(target);
+			}
 		}
 
 		private void Form1_Load(object sender, System.EventArgs e)
@@ -1567,7 +1583,10 @@ namespace emldetach
 				DoExecuteNow();
 				this.Close();
 			}
-			
+
+			// A Close above leaves the form disposed before it is shown. Mono would still attach
+			// the menu to it and crash, so the menu is dropped.
+			if (this.IsDisposed == true) {this.Menu = null;}
 		}
 
 		private void txtInPath_TextChanged(object sender, System.EventArgs e)
@@ -1596,14 +1615,14 @@ namespace emldetach
 
 		private void menuItem5_Click(object sender, System.EventArgs e)
 		{
-			System.Diagnostics.Process.Start(txtOutPath.Text);
+			OpenOnDesktop(txtOutPath.Text);
 		}
 
 		private void menuItem6_Click(object sender, System.EventArgs e)
 		{
 			if (File.Exists(txtOutPath.Text + "\\.emldetach\\emldetach.log") == true)
 			{
-				System.Diagnostics.Process.Start(txtOutPath.Text + "\\.emldetach\\emldetach.log");
+				OpenOnDesktop(txtOutPath.Text + "\\.emldetach\\emldetach.log");
 			}
 			else
 			{
@@ -1615,7 +1634,7 @@ namespace emldetach
 		{
 			if (File.Exists(txtOutPath.Text + "\\.emldetach\\sender.log") == true)
 			{
-				System.Diagnostics.Process.Start(txtOutPath.Text + "\\.emldetach\\sender.log");
+				OpenOnDesktop(txtOutPath.Text + "\\.emldetach\\sender.log");
 			}
 			else
 			{
@@ -1627,7 +1646,7 @@ namespace emldetach
 		{
 			if (File.Exists(txtOutPath.Text + "\\.emldetach\\type.log") == true)
 			{
-				System.Diagnostics.Process.Start(txtOutPath.Text + "\\.emldetach\\type.log");
+				OpenOnDesktop(txtOutPath.Text + "\\.emldetach\\type.log");
 			}
 			else
 			{
@@ -1639,7 +1658,7 @@ namespace emldetach
 		{
 			if (File.Exists(txtOutPath.Text + "\\.emldetach\\sendertype.log") == true)
 			{
-				System.Diagnostics.Process.Start(txtOutPath.Text + "\\.emldetach\\sendertype.log");
+				OpenOnDesktop(txtOutPath.Text + "\\.emldetach\\sendertype.log");
 			}
 			else
 			{
@@ -1689,7 +1708,7 @@ namespace emldetach
 			// The run log is the file shown as the error log in the View menu.
 			if (File.Exists(txtOutPath.Text + "\\.emldetach\\emldetach-run.log") == true)
 			{
-				System.Diagnostics.Process.Start(txtOutPath.Text + "\\.emldetach\\emldetach-run.log");
+				OpenOnDesktop(txtOutPath.Text + "\\.emldetach\\emldetach-run.log");
 			}
 			else
 			{

@@ -490,7 +490,9 @@ namespace emldetach
 		private void StoreToLog(string whattostore)
 		{
 			// Log files live in a ".emldetach" folder under the output path, created on first use.
-			// Each call appends one line and closes the file.
+			// Each call appends one line and closes the file. While the output folder itself is
+			// missing nothing is logged, so logging never creates it.
+			if (Directory.Exists(txtOutPath.Text) == false) {return;}
 			if (Directory.Exists(txtOutPath.Text + "\\.emldetach\\") == false)
 			{
 				Directory.CreateDirectory(txtOutPath.Text + "\\.emldetach\\");
@@ -511,7 +513,7 @@ namespace emldetach
 			{
 				StoreToLog("Invalid Output Path :" + txtOutPath.Text);
 				// In quiet mode there is no user to answer a dialog, so an invalid path only
-				// writes to the run log and closes the form.
+				// closes the form. The run log lives in the output folder, so this line is lost.
 				if (this.QuietMode == true) {this.Close();return;}
 				MessageBox.Show("Invalid Output Path :" + txtOutPath.Text, "Error Found", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				txtOutPath.Focus();
@@ -619,7 +621,17 @@ namespace emldetach
 				return;
 			}
 
-			FileInfo [] files  = dir.GetFiles();
+			FileInfo [] files;
+			try
+			{
+				files = dir.GetFiles();
+			}
+			catch(Exception ex)
+			{
+				StoreToLog("Folder Access Problem Due To:" + ex);
+				if (QuietMode==false) MessageBox.Show("Folder Access Problem Due To:" + ex, "Error Found", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
+			}
 			foreach( FileInfo fi in files)
 			{
 				filesRead++;
@@ -650,14 +662,20 @@ namespace emldetach
 		{
 			Microsoft.Win32.RegistryKey jobj;
 			// The key is opened writable and the subkeys are created so the read below finds the
-			// key even on a first launch. Writing under HKLM usually needs elevated rights.
-			jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
-			jobj.CreateSubKey("CalneVo");
-			jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CalneVo", true);
-			jobj.CreateSubKey("emldetach");
+			// key even on a first launch. Writing under HKLM usually needs elevated rights; without
+			// them the key is only read, and a missing key keeps the designer defaults.
+			try
+			{
+				jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
+				jobj.CreateSubKey("CalneVo");
+				jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CalneVo", true);
+				jobj.CreateSubKey("emldetach");
+			}
+			catch{}
 
 			Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
 			key = key.OpenSubKey(@"SOFTWARE\CalneVo\emldetach");
+			if (key == null) {return;}
 			object regvalue;
 			// Flags are stored as the strings "true" and "false". Any other value reads as
 			// unchecked, and a missing value keeps the designer default.
@@ -673,20 +691,25 @@ namespace emldetach
 		private void StoreRegistryValues()
 		{
 			Microsoft.Win32.RegistryKey jobj;
-			jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
-			jobj.CreateSubKey("CalneVo");
-			jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CalneVo", true);
-			jobj.CreateSubKey("emldetach");
+			// Without the rights to write under HKLM the settings are not stored, and the run goes on.
+			try
+			{
+				jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
+				jobj.CreateSubKey("CalneVo");
+				jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CalneVo", true);
+				jobj.CreateSubKey("emldetach");
 			
-			Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-			key = key.OpenSubKey(@"SOFTWARE\CalneVo\emldetach", true);
-			key.SetValue(@"OutputFolder", this.txtOutPath.Text);
-			key.SetValue(@"InputFolder", this.txtInPath.Text);
-			key.SetValue(@"DoSubDirs", this.chkIncludeSubDirs.Checked ? "true": "false");
-			key.SetValue(@"DoSort", this.chkSortByType.Checked ? "true": "false");
-            key.SetValue(@"DoSortSender", this.chkSortBySender.Checked ? "true" : "false");
-			key.SetValue(@"DoScrape", this.chkScrape.Checked ? "true": "false");
-			key.SetValue(@"DoStats", this.chkDoStats.Checked ? "true": "false");
+				Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
+				key = key.OpenSubKey(@"SOFTWARE\CalneVo\emldetach", true);
+				key.SetValue(@"OutputFolder", this.txtOutPath.Text);
+				key.SetValue(@"InputFolder", this.txtInPath.Text);
+				key.SetValue(@"DoSubDirs", this.chkIncludeSubDirs.Checked ? "true": "false");
+				key.SetValue(@"DoSort", this.chkSortByType.Checked ? "true": "false");
+                key.SetValue(@"DoSortSender", this.chkSortBySender.Checked ? "true" : "false");
+				key.SetValue(@"DoScrape", this.chkScrape.Checked ? "true": "false");
+				key.SetValue(@"DoStats", this.chkDoStats.Checked ? "true": "false");
+			}
+			catch{}
 		}
 
 		private void GetAttachments(string isfrom, MessageStream Part, string thisEMLfile)
@@ -858,7 +881,8 @@ namespace emldetach
 					}
 					catch(Exception ex)
 					{
-						MessageBox.Show("Error during attachment extraction:" + ex);
+						StoreToLog("Error during attachment extraction:" + ex);
+						if (QuietMode==false) MessageBox.Show("Error during attachment extraction:" + ex);
 					}
 				}
 			}//end 'loop for simple parts
@@ -1184,7 +1208,7 @@ namespace emldetach
 			FileStream fs;
 			try
 			{
-				fs = new FileStream(thisEMLfile, System.IO.FileMode.Open);
+				fs = new FileStream(thisEMLfile, System.IO.FileMode.Open, FileAccess.Read);
 			}
 			catch(Exception ex)
 			{
@@ -1203,6 +1227,7 @@ namespace emldetach
 			{
 				StoreToLog("Attachment Detection Failure Due To:" + ex);
 				if (QuietMode==false) MessageBox.Show("Attachment Detection Failure Due To:" + ex, "Error Found", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				fs.Close();
 				return;
 			}
 			try
@@ -1341,7 +1366,8 @@ namespace emldetach
 			}
 			catch(Exception ex)
 			{
-				MessageBox.Show("Problem encountered while extracting an attachment:" + ex);
+				StoreToLog("Problem encountered while extracting an attachment:" + ex);
+				if (QuietMode==false) MessageBox.Show("Problem encountered while extracting an attachment:" + ex);
 				return;
 			}
 

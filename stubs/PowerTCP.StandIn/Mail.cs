@@ -14,7 +14,7 @@ namespace Dart.PowerTCP.Mail
 		/// <summary>The message's content type, "" when it has no Content-Type header.</summary>
 		public string ContentType { get; private set; } = "";
 		public MailAddress From { get; private set; } = new MailAddress(null);
-		/// <summary>Every part of the message, at any depth, whose disposition is attachment.</summary>
+		/// <summary>Every part of the message, at any depth, whose disposition is attachment and that has a file name.</summary>
 		public List<AttachmentStream> Attachments { get; private set; } = new List<AttachmentStream>();
 		public MessageParts Parts { get; private set; } = new MessageParts(null);
 
@@ -29,12 +29,12 @@ namespace Dart.PowerTCP.Mail
 			{
 				return; // not a message at all: no content type and no attachments
 			}
-			if (message.Headers.Contains(HeaderId.ContentType))
+			if (message.Body != null && message.Body.Headers.Contains(HeaderId.ContentType))
 			{
 				ContentType = message.Body.ContentType.MimeType;
 			}
 			From = new MailAddress(message.From.Mailboxes.FirstOrDefault());
-			foreach (MimeEntity entity in message.Attachments)
+			foreach (MimeEntity entity in message.Attachments.Where(entity => FileNameOf(entity) != ""))
 			{
 				Attachments.Add(new AttachmentStream(entity));
 			}
@@ -70,7 +70,7 @@ namespace Dart.PowerTCP.Mail
 		}
 	}
 
-	/// <summary>The direct children of a multipart that are not attachments; a single-part message has none.</summary>
+	/// <summary>The direct children of a multipart that are not named attachments; a single-part message has none.</summary>
 	public class MessageParts
 	{
 		public List<MessagePartStream> Simple { get; private set; } = new List<MessagePartStream>();
@@ -82,7 +82,7 @@ namespace Dart.PowerTCP.Mail
 			if (multipart == null) return;
 			foreach (MimeEntity child in multipart)
 			{
-				if (child.IsAttachment) continue;
+				if (child.IsAttachment && MessageStream.FileNameOf(child) != "") continue;
 				if (child is Multipart)
 				{
 					Complex.Add(new MessageStream((Multipart)child));

@@ -18,6 +18,8 @@ namespace emldetach.Tests
 		public string Out => Path.Combine(Root, "out");
 		/// <summary>What Mono printed to standard error in the last run.</summary>
 		public string Errors = "";
+		/// <summary>Set by AsUser where the tests run as root: the copy of the program that nobody runs.</summary>
+		private string userExe;
 
 		public Emldetach()
 		{
@@ -30,7 +32,15 @@ namespace emldetach.Tests
 		public int Run(params string[] switches)
 		{
 			var start = new ProcessStartInfo("mono") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			start.ArgumentList.Add(Exe);
+			if (userExe != null)
+			{
+				start.FileName = "setpriv";
+				foreach (string one in new[] { "--reuid=nobody", "--regid=nogroup", "--clear-groups", "mono" })
+				{
+					start.ArgumentList.Add(one);
+				}
+			}
+			start.ArgumentList.Add(userExe ?? Exe);
 			foreach (string one in switches)
 			{
 				start.ArgumentList.Add(one);
@@ -38,6 +48,10 @@ namespace emldetach.Tests
 			start.Environment["MONO_IOMAP"] = "all";
 			start.Environment["TMPDIR"] = Path.Combine(Root, "tmp");
 			start.Environment["MONO_REGISTRY_PATH"] = Path.Combine(Root, "reg");
+			if (userExe != null && File.Exists(Path.Combine(Root, "bin", "Xauthority")))
+			{
+				start.Environment["XAUTHORITY"] = Path.Combine(Root, "bin", "Xauthority");
+			}
 			using Process process = Process.Start(start)!;
 			process.StandardOutput.ReadToEndAsync();
 			var errors = process.StandardError.ReadToEndAsync();
@@ -56,6 +70,39 @@ namespace emldetach.Tests
 		{
 			int code = Run(new[] { "-autorun", "-inpath=" + In + "/", "-outpath=" + Out + "/" }.Concat(switches).ToArray());
 			Assert.True(code == 0, "exit code " + code + ": " + Errors);
+		}
+
+		/// <summary>
+		/// The runs that follow are a user's who may not write the machine registry (a LocalMachine
+		/// folder as Debian ships it, read-only) nor the mails: where the tests run as root, nobody runs
+		/// a copy of the program.
+		/// </summary>
+		public void AsUser()
+		{
+			string machine = Path.Combine(Root, "reg", "LocalMachine");
+			Directory.CreateDirectory(machine);
+			File.SetUnixFileMode(machine, (UnixFileMode)Convert.ToInt32("555", 8));
+			if (Environment.UserName != "root")
+			{
+				return;
+			}
+			foreach (string folder in new[] { Out, Path.Combine(Root, "tmp") })
+			{
+				File.SetUnixFileMode(folder, (UnixFileMode)Convert.ToInt32("777", 8));
+			}
+			Directory.CreateDirectory(Path.Combine(Root, "bin"));
+			foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Exe)!))
+			{
+				File.Copy(file, Path.Combine(Root, "bin", Path.GetFileName(file)));
+			}
+			userExe = Path.Combine(Root, "bin", "emldetach.exe");
+			// xvfb-run's cookie for the display is root's own file.
+			string cookie = Environment.GetEnvironmentVariable("XAUTHORITY");
+			if (cookie != null)
+			{
+				File.Copy(cookie, Path.Combine(Root, "bin", "Xauthority"));
+				File.SetUnixFileMode(Path.Combine(Root, "bin", "Xauthority"), (UnixFileMode)Convert.ToInt32("644", 8));
+			}
 		}
 
 		public void Write(string name, string text)

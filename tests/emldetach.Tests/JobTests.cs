@@ -13,15 +13,23 @@ namespace emldetach.Tests
 			using var run = new Emldetach();
 			run.Write("one.eml", Mail("Alice <alice@example.com>", Attachment("a.pdf"), Attachment("b.docx", "application/msword")));
 			run.Write("two.eml", Mail("Bob <bob@example.org>", Attachment("a.pdf")));
+			// An attachment without a name is saved as a body part; parts whose names are too long are logged.
+			string tooLong = new string('x', 300) + ".pdf";
+			run.Write("three.eml", Mail("carol@example.com", "Content-Type: application/pdf\r\nContent-Disposition: attachment\r\n\r\nno name",
+				"Content-Type: application/pdf; name=\"" + tooLong + "\"\r\n\r\ninline"));
+			run.Write("four.eml", Mail("carol@example.com", Attachment(tooLong)));
 			run.AutoRun("-sorton");
 
 			Assert.Equal("content of a.pdf", File.ReadAllText(run.Output("pdf/a.pdf")));
 			Assert.True(File.Exists(run.Output("pdf/a(1).pdf")));
 			Assert.True(File.Exists(run.Output("unknown/b.docx")));
 			Assert.True(File.Exists(run.Output("text_plain/unknown.text.plain")));
-			// Three attachments and the two text bodies (scrape is on by default).
-			Assert.Contains("Attachments   Saved 5 ", run.Log("emldetach.log"));
+			Assert.Equal("no name", File.ReadAllText(run.Output("application_pdf/unknown.application.pdf")));
+			// Four attachments and the text bodies of all but four.eml (scrape is on by default).
+			Assert.Contains("Attachments   Saved 7 ", run.Log("emldetach.log"));
 			Assert.Contains("Process Started", run.Log("emldetach-run.log"));
+			Assert.Contains("Problem encountered while extracting an attachment", run.Log("emldetach-run.log"));
+			Assert.Contains("Error during attachment extraction", run.Log("emldetach-run.log"));
 		}
 
 		[Fact]
@@ -36,6 +44,19 @@ namespace emldetach.Tests
 
 			run.AutoRun("-subdirson");
 			Assert.True(File.Exists(run.Output("deep.pdf")));
+
+			// A user who may not write the registry nor the mails, with a folder they cannot read.
+			using var user = new Emldetach();
+			user.Write("top.eml", Mail("alice@example.com", Attachment("top.pdf")));
+			user.Write("open/deep.eml", Mail("alice@example.com", Attachment("deep.pdf")));
+			Directory.CreateDirectory(Path.Combine(user.In, "locked"));
+			File.SetUnixFileMode(Path.Combine(user.In, "locked"), UnixFileMode.None);
+			user.AsUser();
+			user.AutoRun("-sortoff", "-scrapeoff", "-subdirson");
+			Assert.True(File.Exists(user.Output("top.pdf")));
+			Assert.True(File.Exists(user.Output("deep.pdf")));
+			Assert.Contains("Folder Access Problem", user.Log("emldetach-run.log"));
+			Assert.Contains("Directories    Read 3 ", user.Log("emldetach.log"));
 		}
 
 		[Fact]
@@ -133,7 +154,7 @@ namespace emldetach.Tests
 		}
 
 		[Fact]
-		public void AStoredInputFolderThatIsGoneIsLogged()
+		public void AStoredFolderThatIsGoneStopsTheRun()
 		{
 			using var run = new Emldetach();
 			run.AutoRun();
@@ -141,6 +162,11 @@ namespace emldetach.Tests
 
 			Assert.Equal(0, run.Run("-autorun"));
 			Assert.Contains("Invalid Input Path :" + run.In + "/", run.Log("emldetach-run.log"));
+
+			// With no output folder there is no run log either, and logging must not create the folder.
+			Directory.Delete(run.Out, true);
+			Assert.Equal(0, run.Run("-autorun"));
+			Assert.False(Directory.Exists(run.Out));
 		}
 	}
 }

@@ -34,7 +34,7 @@ namespace Dart.PowerTCP.Mail
 				ContentType = message.Body.ContentType.MimeType;
 			}
 			From = new MailAddress(message.From.Mailboxes.FirstOrDefault());
-			foreach (MimeEntity entity in message.Attachments.Where(entity => FileNameOf(entity) != ""))
+			foreach (MimeEntity entity in message.Attachments.Where(IsNamedAttachment))
 			{
 				Attachments.Add(new AttachmentStream(entity));
 			}
@@ -50,6 +50,12 @@ namespace Dart.PowerTCP.Mail
 		internal static string FileNameOf(MimeEntity entity)
 		{
 			return entity.ContentDisposition?.FileName ?? entity.ContentType.Name ?? "";
+		}
+
+		/// <summary>An attachment goes to Attachments only with a file name; one without is left among the parts.</summary>
+		internal static bool IsNamedAttachment(MimeEntity entity)
+		{
+			return entity.IsAttachment && FileNameOf(entity) != "";
 		}
 
 		/// <summary>Writes the decoded content of a part; for a message/rfc822 part, the whole message.</summary>
@@ -82,7 +88,7 @@ namespace Dart.PowerTCP.Mail
 			if (multipart == null) return;
 			foreach (MimeEntity child in multipart)
 			{
-				if (child.IsAttachment && MessageStream.FileNameOf(child) != "") continue;
+				if (MessageStream.IsNamedAttachment(child)) continue;
 				if (child is Multipart)
 				{
 					Complex.Add(new MessageStream((Multipart)child));

@@ -660,16 +660,16 @@ namespace emldetach
 
 		private void GetRegistryValues()
 		{
-			Microsoft.Win32.RegistryKey jobj;
+			Microsoft.Win32.RegistryKey parentKey;
 			// The key is opened writable and the subkeys are created so the read below finds the
 			// key even on a first launch. Writing under HKLM usually needs elevated rights; without
 			// them the key is only read, and a missing key keeps the designer defaults.
 			try
 			{
-				jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
-				jobj.CreateSubKey("CalneVo");
-				jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CalneVo", true);
-				jobj.CreateSubKey("emldetach");
+				parentKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
+				parentKey.CreateSubKey("CalneVo");
+				parentKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CalneVo", true);
+				parentKey.CreateSubKey("emldetach");
 			}
 			catch{}
 
@@ -690,14 +690,14 @@ namespace emldetach
 
 		private void StoreRegistryValues()
 		{
-			Microsoft.Win32.RegistryKey jobj;
+			Microsoft.Win32.RegistryKey parentKey;
 			// Without the rights to write under HKLM the settings are not stored, and the run goes on.
 			try
 			{
-				jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
-				jobj.CreateSubKey("CalneVo");
-				jobj = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CalneVo", true);
-				jobj.CreateSubKey("emldetach");
+				parentKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
+				parentKey.CreateSubKey("CalneVo");
+				parentKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CalneVo", true);
+				parentKey.CreateSubKey("emldetach");
 			
 				Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
 				key = key.OpenSubKey(@"SOFTWARE\CalneVo\emldetach", true);

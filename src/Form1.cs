@@ -824,8 +824,8 @@ namespace emldetach
 						// type with "/" turned into ".". For example, "message/rfc822" gives
 						// "unknown.message.rfc822". That name ends in "rfc822", so the check below
 						// parses it again as a nested message.
-						string thisGUID = GetCertainFileName(txtOutPath.Text, ToPathSegment("unknown." + Convert.ToString(thisMsgType).Replace("/",".")));
-						FileStream fs = new FileStream(thisGUID, System.IO.FileMode.OpenOrCreate);	
+						string thisFile = GetCertainFileName(txtOutPath.Text, ToPathSegment("unknown." + Convert.ToString(thisMsgType).Replace("/",".")));
+						FileStream fs = new FileStream(thisFile, System.IO.FileMode.OpenOrCreate);	
 						BinaryWriter w = new BinaryWriter(fs);
 						w.Write(msg.Content.ToArray());
 						w.Close();
@@ -841,9 +841,9 @@ namespace emldetach
 						// Saved parts whose names end like a message file, or that have no
 						// extension, are fed back through DoStoreAttachments. This is how messages
 						// nested inside messages get their own attachments extracted.
-						if (thisGUID.ToLower().EndsWith("eml") || thisGUID.ToLower().EndsWith("rfc822") || thisGUID.ToLower().EndsWith("message") || thisGUID.ToLower().EndsWith("email") || Path.GetExtension(thisGUID.ToLower())=="" || thisGUID.ToLower().EndsWith("msg"))
+						if (thisFile.ToLower().EndsWith("eml") || thisFile.ToLower().EndsWith("rfc822") || thisFile.ToLower().EndsWith("message") || thisFile.ToLower().EndsWith("email") || Path.GetExtension(thisFile.ToLower())=="" || thisFile.ToLower().EndsWith("msg"))
 						{
-							DoStoreAttachments(thisGUID);
+							DoStoreAttachments(thisFile);
 						}
 						continue;
 					}

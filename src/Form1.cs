@@ -725,15 +725,15 @@ namespace emldetach
 						// With scrape off, body text, html, nested message and delivery report
 						// parts are skipped unless they carry a file extension. A part whose name
 						// can't be read is skipped as well.
-						if ((thisMsgType.ToLower().StartsWith("text/plain") == true) && (Path.GetExtension(msg.FileName).ToString().Length==0))
+						if ((thisMsgType.ToLower().StartsWith("text/plain") == true) && (Path.GetExtension(msg.FileName).Length==0))
 							{ continue;}
-						if ((thisMsgType.ToLower().StartsWith("text/html") == true) && (Path.GetExtension(msg.FileName).ToString().Length==0))
+						if ((thisMsgType.ToLower().StartsWith("text/html") == true) && (Path.GetExtension(msg.FileName).Length==0))
 							{ continue;}
-						if ((thisMsgType.ToLower().StartsWith("message/rfc822") == true) && (Path.GetExtension(msg.FileName).ToString().Length==0))
+						if ((thisMsgType.ToLower().StartsWith("message/rfc822") == true) && (Path.GetExtension(msg.FileName).Length==0))
 							{ continue;}
-						if ((thisMsgType.ToLower().StartsWith("message/disposition-notification") == true) && (Path.GetExtension(msg.FileName).ToString().Length==0))
+						if ((thisMsgType.ToLower().StartsWith("message/disposition-notification") == true) && (Path.GetExtension(msg.FileName).Length==0))
 							{ continue;}
-						if ((thisMsgType.ToLower().StartsWith("message/delivery-status") == true) && (Path.GetExtension(msg.FileName).ToString().Length==0))
+						if ((thisMsgType.ToLower().StartsWith("message/delivery-status") == true) && (Path.GetExtension(msg.FileName).Length==0))
 							{ continue;}
 					}
 					catch
@@ -750,7 +750,7 @@ namespace emldetach
 						// extensions name the folder. ".pdf" (length 4) gives "pdf\", while
 						// ".docx" (length 5) or no extension falls back to the content type with
 						// "/" turned into "_".
-						if ((Path.GetExtension(msg.FileName).ToString().Length<3) || (Path.GetExtension(msg.FileName).ToString().Length>4))
+						if ((Path.GetExtension(msg.FileName).Length<3) || (Path.GetExtension(msg.FileName).Length>4))
 						{
 							// The content type's "/" becomes "_", and ToPathSegment removes any
 							// characters a folder name can't hold. For example, "image/png" gives
@@ -759,7 +759,7 @@ namespace emldetach
 						}
 						else
 						{
-							TypeFolder = Path.GetExtension(msg.FileName).ToString().Replace("/","_").Replace(".","") + "\\";
+							TypeFolder = Path.GetExtension(msg.FileName).Replace("/","_").Replace(".","") + "\\";
 						}
 					}
 					catch
@@ -824,7 +824,7 @@ namespace emldetach
 						// type with "/" turned into ".". For example, "message/rfc822" gives
 						// "unknown.message.rfc822". That name ends in "rfc822", so the check below
 						// parses it again as a nested message.
-						string thisFile = GetCertainFileName(txtOutPath.Text, ToPathSegment("unknown." + Convert.ToString(thisMsgType).Replace("/",".")));
+						string thisFile = GetCertainFileName(txtOutPath.Text, ToPathSegment("unknown." + thisMsgType.Replace("/",".")));
 						FileStream fs = new FileStream(thisFile, System.IO.FileMode.OpenOrCreate);	
 						BinaryWriter w = new BinaryWriter(fs);
 						w.Write(msg.Content.ToArray());
@@ -1301,13 +1301,13 @@ namespace emldetach
 						{
 							// Same length rule as for body parts, but here a rejected extension
 							// goes to "unknown\" instead of a folder named from the content type.
-							if ((Path.GetExtension(thisATTName).ToString().Length<3) || (Path.GetExtension(thisATTName).ToString().Length>4))
+							if ((Path.GetExtension(thisATTName).Length<3) || (Path.GetExtension(thisATTName).Length>4))
 							{
 								TypeFolder = "unknown\\";
 							}
 							else
 							{
-								TypeFolder = Path.GetExtension(thisATTName).ToString().Replace("/","_").Replace(".","") + "\\";
+								TypeFolder = Path.GetExtension(thisATTName).Replace("/","_").Replace(".","") + "\\";
 							}
 						}
 						catch
@@ -1406,7 +1406,7 @@ namespace emldetach
 						// returns "a(1)"+".pdf"; if that exists too it tries "a(2).pdf", and so
 						// on. The path is built from the TypeFolder field, so TypeFolder must be
 						// set for the current part before this is called.
-						string tryone = outpath + "\\" +  TypeFolder +Path.GetFileNameWithoutExtension(filename) + "(" + cntC + ")" + Path.GetExtension(filename) +"";
+						string tryone = outpath + "\\" +  TypeFolder +Path.GetFileNameWithoutExtension(filename) + "(" + cntC + ")" + Path.GetExtension(filename);
 						if (File.Exists(tryone) == false)
 						{
 							return tryone;

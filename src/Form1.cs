@@ -673,8 +673,7 @@ namespace emldetach
 			}
 			catch{}
 
-			Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-			key = key.OpenSubKey(@"SOFTWARE\CalneVo\emldetach");
+			Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CalneVo\emldetach");
 			if (key == null) {return;}
 			object regvalue;
 			// Flags are stored as the strings "true" and "false". Any other value reads as
@@ -699,8 +698,7 @@ namespace emldetach
 				parentKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\CalneVo", true);
 				parentKey.CreateSubKey("emldetach");
 			
-				Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-				key = key.OpenSubKey(@"SOFTWARE\CalneVo\emldetach", true);
+				Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CalneVo\emldetach", true);
 				key.SetValue(@"OutputFolder", this.txtOutPath.Text);
 				key.SetValue(@"InputFolder", this.txtInPath.Text);
 				key.SetValue(@"DoSubDirs", this.chkIncludeSubDirs.Checked ? "true": "false");
@@ -1436,9 +1434,7 @@ namespace emldetach
 			folderBrowserDialog1.Description = "Please Select the Folder that contains your email files";
 			folderBrowserDialog1.SelectedPath = this.txtInPath.Text;
 			folderBrowserDialog1.ShowNewFolderButton = true;
-			DialogResult result1 = DialogResult.None;
-			result1 = folderBrowserDialog1.ShowDialog();
-			if (result1 == DialogResult.OK) 
+			if (folderBrowserDialog1.ShowDialog() == DialogResult.OK) 
 			{this.txtInPath.Text = folderBrowserDialog1.SelectedPath + "\\";}
 		}
 
@@ -1448,9 +1444,7 @@ namespace emldetach
 			folderBrowserDialog1.Description = "Please Select a Folder To Store your Extracted Output";
 			folderBrowserDialog1.SelectedPath = this.txtOutPath.Text;
 			folderBrowserDialog1.ShowNewFolderButton = true;
-			DialogResult result1 = DialogResult.None;
-			result1 = folderBrowserDialog1.ShowDialog();
-			if (result1 == DialogResult.OK) 
+			if (folderBrowserDialog1.ShowDialog() == DialogResult.OK) 
 			{this.txtOutPath.Text = folderBrowserDialog1.SelectedPath + "\\";}
 		}
 
